@@ -11,7 +11,7 @@ public static class GameConfigWriter
         string gameData,
         string userData,
         string cache,
-        IEnumerable<string> extraFromFile)
+        IEnumerable<string>? extraFromFile)
     {
         // The GPU path comes first and matches what WriteGameToml writes to the file, so the
         // command line and the toml agree.

@@ -41,7 +41,7 @@ public sealed class Loc : INotifyPropertyChanged
     public string Cancel => T("cancel");
     public string Video => T("video");
     public string Resolution => T("resolution");
-    public string Fullscreen => T("");
+    public string Fullscreen => T("fullscreen");
     public string IgpuSafe => T("igpu_safe");
     public string IgpuFps => T("igpu_fps");
     public string IgpuHint => T("igpu_hint");
@@ -100,23 +100,23 @@ public sealed class Loc : INotifyPropertyChanged
 
     public string BindAction(string id) => id switch
     {
-        "a" => T(""),
-        "b" => T(""),
-        "x" => T(""),
-        "y" => T(""),
+        "a" => T("a_btn_a"),
+        "b" => T("a_btn_b"),
+        "x" => T("a_btn_x"),
+        "y" => T("a_btn_y"),
         "left_trigger" => T("a_lt"),
         "right_trigger" => T("a_rt"),
         "left_shoulder" => T("a_lb"),
         "right_shoulder" => T("a_rb"),
-        "lstick_up" => T(""),
-        "lstick_down" => T(""),
-        "lstick_left" => T(""),
-        "lstick_right" => T(""),
+        "lstick_up" => T("a_ls_up"),
+        "lstick_down" => T("a_ls_dn"),
+        "lstick_left" => T("a_ls_lt"),
+        "lstick_right" => T("a_ls_rt"),
         "lstick_press" => T("a_l3"),
-        "rstick_up" => T(""),
-        "rstick_down" => T(""),
-        "rstick_left" => T(""),
-        "rstick_right" => T(""),
+        "rstick_up" => T("a_rs_up"),
+        "rstick_down" => T("a_rs_dn"),
+        "rstick_left" => T("a_rs_lt"),
+        "rstick_right" => T("a_rs_rt"),
         "rstick_press" => T("a_r3"),
         "dpad_up" => T("a_du"),
         "dpad_down" => T("a_dd"),

@@ -1,0 +1,7 @@
+using System.Windows;
+
+namespace TheDarknessLauncher;
+
+public partial class App : Application
+{
+}
