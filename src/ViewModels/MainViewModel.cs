@@ -469,7 +469,11 @@ public sealed class MainViewModel : INotifyPropertyChanged
         Loc.Language = language;
         Settings.UiLanguage = language;
         ApplyLocalizedBinds();
+        // The new list clears the ComboBox selection and its binding writes null; setting the
+        // value back makes the binding select the matching new item.
+        var gameLanguage = Settings.GameLanguage;
         RefreshGameLanguageItems();
+        Settings.GameLanguage = gameLanguage;
         OnPropertyChanged(nameof(Loc));
         OnPropertyChanged(nameof(PortVersion));
         OnPropertyChanged(nameof(CaptureHint));
