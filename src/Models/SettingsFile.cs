@@ -49,8 +49,8 @@ internal sealed class SettingsFile
     [JsonPropertyName("igpu_safe_auto_applied")] public bool IgpuSafeAutoApplied { get; set; }
     [JsonPropertyName("igpu_prefer_fps")] public bool IgpuPreferFps { get; set; }
     /// <summary>
-    /// Always created non-null, so iterating Keybinds in ToSettings is fine when the JSON omits
-    /// "keybinds"; a "keybinds": null in the file would still leave it null.
+    /// Always created non-null when the JSON omits "keybinds"; a "keybinds": null in the file
+    /// leaves it null, and ToSettings reads that as an empty list.
     /// </summary>
     [JsonPropertyName("keybinds")] public List<BindFile> Keybinds { get; set; } = new();
 
@@ -121,7 +121,7 @@ internal sealed class SettingsFile
         // Cleared first so the in-memory list holds only what the file provides before defaults
         // are merged in.
         s.Keybinds.Clear();
-        foreach (var b in Keybinds)
+        foreach (var b in Keybinds ?? new())
         {
             // Entries with a missing or blank id are dropped rather than loaded, so a hand-edited
             // file cannot add anonymous bindings.

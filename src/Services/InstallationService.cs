@@ -62,14 +62,15 @@ public sealed class InstallationService
         // corrupto o de otra región falla ya aquí, antes de extraer. Sin hash
         // de ISO, la prueba decisiva es la extracción completa + la
         // coincidencia de default.xex.
-        var namedVersion = games.Versions.FirstOrDefault(v => v.HasIsoHash);
-        if (namedVersion?.IsoSha256 is { } expectedIso)
+        // Vale el hash de cualquier versión; si a alguna le falta, decide default.xex.
+        var namedVersions = games.Versions.Where(v => v.HasIsoHash).ToList();
+        if (namedVersions.Count > 0)
         {
             progress.Report(new InstallProgress { Stage = "Verificando juego...", Percent = 8 });
             var isoHash = await _hash.Sha256FileAsync(isoPath, new Progress<int>(p =>
                 progress.Report(new InstallProgress { Stage = "Verificando juego...", Percent = 8 + (int)(p * 0.12) })), cancellationToken);
             _log.Info("iso sha256=" + isoHash);
-            if (!HashService.SameHash(expectedIso, isoHash))
+            if (namedVersions.Count == games.Versions.Count && !namedVersions.Any(v => HashService.SameHash(v.IsoSha256, isoHash)))
                 throw new InvalidOperationException("Esta ISO no coincide con una versión compatible de The Darkness.");
         }
 

@@ -57,7 +57,8 @@ public sealed class LaunchService
             psi.ArgumentList.Add(arg);
 
         _log.Info($"launch exe={_paths.GameExe} user={_paths.UserData} device={settings.InputDevice} res={settings.Resolution} {GameConfigWriter.DescribeGpuPath(settings)} hz={settings.RefreshHz} args={args.Count}");
-        Process.Start(psi);
+        // Releases only the handle; the game keeps running.
+        Process.Start(psi)?.Dispose();
     }
 
     private IEnumerable<string>? SafeLoadExtraArgs()

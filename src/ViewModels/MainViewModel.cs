@@ -379,6 +379,8 @@ public sealed class MainViewModel : INotifyPropertyChanged
     {
         var defaults = new LauncherSettings();
         defaults.MergeDefaultBinds();
+        // The UI language is the header's choice, saved on its own; keeping it leaves Loc in step.
+        defaults.UiLanguage = Loc.Language;
         CopySettings(defaults);
         Settings.CapturingBindId = "";
         SettingsStatus = Loc.RestoredHint;

@@ -32,6 +32,10 @@ public sealed class InstallTests
         var xex = Enumerable.Range(0, 3000).Select(i => (byte)i).ToArray();
         var iso = root.Combine("game.iso");
         WriteXiso(iso, xex, Encoding.ASCII.GetBytes("pak"));
+        // The image's hash is the second version's, not the first's.
+        var isoHash = Convert.ToHexString(System.Security.Cryptography.SHA256.HashData(File.ReadAllBytes(iso)));
+        File.WriteAllText(root.Combine("config", "supported_games.json"),
+            $$"""{ "versions": [ { "id": "v1", "xex_size": 1, "iso_sha256": "00ff" }, { "id": "v2", "essential_files": ["default.xex"], "iso_sha256": "{{isoHash}}" } ] }""");
         TempRoot.UseExtractXisoReplacement();
         var app = root.Create();
 
@@ -39,7 +43,9 @@ public sealed class InstallTests
 
         Assert.Equal(xex, File.ReadAllBytes(Path.Combine(app.Paths.GameData, "default.xex")));
         Assert.Equal("pak", File.ReadAllText(Path.Combine(app.Paths.GameData, "data.pak")));
-        Assert.True(app.Detect.Detect().IsInstalled);
+        var result = app.Detect.Detect();
+        Assert.True(result.IsInstalled);
+        Assert.Equal("v2", result.Manifest?.SourceVersionId);
     }
 
     [Fact]
