@@ -63,14 +63,13 @@ public sealed class InstallationService
         // de ISO, la prueba decisiva es la extracción completa + la
         // coincidencia de default.xex.
         // Vale el hash de cualquier versión; si a alguna le falta, decide default.xex.
-        var namedVersions = games.Versions.Where(v => v.HasIsoHash).ToList();
-        if (namedVersions.Count > 0)
+        if (games.Versions.Count > 0 && games.Versions.All(v => v.HasIsoHash))
         {
             progress.Report(new InstallProgress { Stage = "Verificando juego...", Percent = 8 });
             var isoHash = await _hash.Sha256FileAsync(isoPath, new Progress<int>(p =>
                 progress.Report(new InstallProgress { Stage = "Verificando juego...", Percent = 8 + (int)(p * 0.12) })), cancellationToken);
             _log.Info("iso sha256=" + isoHash);
-            if (namedVersions.Count == games.Versions.Count && !namedVersions.Any(v => HashService.SameHash(v.IsoSha256, isoHash)))
+            if (!games.Versions.Any(v => HashService.SameHash(v.IsoSha256, isoHash)))
                 throw new InvalidOperationException("Esta ISO no coincide con una versión compatible de The Darkness.");
         }
 
