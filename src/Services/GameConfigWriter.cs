@@ -128,20 +128,19 @@ public static class GameConfigWriter
         string userData,
         string cache)
     {
-        string? first = null;
+        string? last = null;
         // Duplicate directories that differ only in case are written once.
         foreach (var dir in directories.Distinct(StringComparer.OrdinalIgnoreCase))
         {
             if (string.IsNullOrWhiteSpace(dir))
                 continue;
             Directory.CreateDirectory(dir);
-            // Each call overwrites the variable, so the returned path is from the last directory
-            // written, not the first.
-            first = WriteGameToml(dir, settings, gameData, userData, cache);
+            // The returned path is from the last directory written, not the first.
+            last = WriteGameToml(dir, settings, gameData, userData, cache);
         }
 
         // An empty or all-blank directory list returns an empty string and writes nothing.
-        return first ?? "";
+        return last ?? "";
     }
 
     /// <summary>
