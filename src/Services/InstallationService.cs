@@ -152,7 +152,7 @@ public sealed class InstallationService
             SourceVersionId = match.Id,
             XexSize = xexSize,
             XexSha256 = actualHash,
-            InstallerVersion = "1.1.14",
+            InstallerVersion = PortPaths.LauncherVersion,
             InstalledAt = DateTime.UtcNow.ToString("O")
         };
         _config.WriteManifest(staged, manifest);

@@ -106,7 +106,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
     public LauncherSettings Settings { get; private set; }
     public string Title => "THE DARKNESS";
     public string Subtitle => "GWRECOMP";
-    public string PortVersion => Loc.PortVersion + ": 1.1.14";
+    public string PortVersion => Loc.PortVersion + ": " + PortPaths.LauncherVersion;
     public string ProfilePath => _paths.UserData;
     public string SettingsPath => _paths.LauncherToml;
     public string AssetsPath => _paths.AssetsDir;
