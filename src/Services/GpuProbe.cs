@@ -41,7 +41,7 @@ public static class GpuProbe
     /// makes the narrower terms redundant.
     /// </summary>
     private static bool IsIntelIgpu(string name) =>
-        name.Contains("Arc", StringComparison.OrdinalIgnoreCase) == false
+        !name.Contains("Arc", StringComparison.OrdinalIgnoreCase)
         && name.Contains("Intel", StringComparison.OrdinalIgnoreCase)
         && (name.Contains("UHD", StringComparison.OrdinalIgnoreCase)
             || name.Contains("HD Graphics", StringComparison.OrdinalIgnoreCase)

@@ -83,8 +83,6 @@ public static class HostKeys
         Key.OemCloseBrackets => "RBracket",
         Key.OemPipe => "Backslash",
         Key.OemTilde => "Grave",
-        _ => key is >= Key.A and <= Key.Z
-            ? key.ToString()
-            : key.ToString()
+        _ => key.ToString()
     };
 }
