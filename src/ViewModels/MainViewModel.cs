@@ -597,10 +597,7 @@ public sealed class MainViewModel : INotifyPropertyChanged
 
     private void ApplyCapturedKey(string key)
     {
-        // The id is read before it is cleared, because TrySetBind needs the bind that was being
-        // captured.
-        var captured = Settings.CapturingBindId;
-        Settings.TrySetBind(captured, key);
+        Settings.TrySetBind(Settings.CapturingBindId, key);
         Settings.CapturingBindId = "";
         OnPropertyChanged(nameof(CaptureHint));
         SettingsStatus = key;
