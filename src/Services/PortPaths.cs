@@ -11,9 +11,7 @@ public sealed class PortPaths
 {
     public const string LauncherVersion = "1.1.14";
 
-    /// <summary>
-    /// @param rootOverride For tests or dev; normally pass null to use the exe folder.
-    /// </summary>
+    /// <param name="rootOverride">For tests or dev; normally pass null to use the exe folder.</param>
     public PortPaths(string? rootOverride = null)
     {
         var rootFromEnv = Environment.GetEnvironmentVariable("THE_DARKNESS_PORT_ROOT");
