@@ -6,8 +6,6 @@ namespace TheDarknessLauncher.Services;
 /// <summary>Reads the launcher's JSON files under config/ and the install manifest in GameData.</summary>
 public sealed class ConfigService
 {
-    private const string ManifestFileName = "install_manifest.json";
-
     private readonly PortPaths _paths;
     private readonly LoggingService _log;
 
@@ -36,7 +34,7 @@ public sealed class ConfigService
         }
         catch (Exception ex)
         {
-            _log.Warn(ManifestFileName + ": " + ex.Message);
+            _log.Warn(_paths.Manifest + ": " + ex.Message);
             return null;
         }
     }
@@ -46,7 +44,7 @@ public sealed class ConfigService
     {
         Directory.CreateDirectory(dir);
         var json = JsonSerializer.Serialize(manifest, new JsonSerializerOptions { WriteIndented = true });
-        File.WriteAllText(Path.Combine(dir, ManifestFileName), json);
+        File.WriteAllText(Path.Combine(dir, Path.GetFileName(_paths.Manifest)), json);
     }
 
     /// <summary>Extra host flags from config/launch_args.json; empty when the file is absent.</summary>
